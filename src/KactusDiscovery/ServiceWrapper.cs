@@ -1,0 +1,21 @@
+namespace KactusDiscovery
+{
+    using System.ServiceModel;
+
+    /// <summary>
+    /// Abre el canal WCF (net.tcp) hacia el servidor de aplicaciones Kactus.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        /// <param name="valueA">Nombre del servidor de aplicaciones.</param>
+        /// <param name="valueB">Puerto TCP del servidor de aplicaciones.</param>
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+            Channel = factory.CreateChannel();
+        }
+    }
+}
