@@ -18,12 +18,12 @@ public sealed class ServidorDePrueba : IDisposable
     internal ServidorDePrueba(int segundosInactividad) =>
         Servidor = new Servidor(0, Path.Combine(carpeta, "kactus.db"), segundosInactividad);
 
-    public AppServerClient Conectar(string clave = "ADMIN")
+    public AppServerClient Conectar(bool iniciarSesion = true)
     {
         var cliente = new AppServerClient();
         cliente.Set_Appserver("localhost", Servidor.Puerto.ToString());
-        if (clave != null)
-            Assert.Equal(0, cliente.ProgramLogin(new object[] { "ADMIN", clave }, out _, out _));
+        if (iniciarSesion)
+            Assert.Equal(0, cliente.ProgramLogin(new object[] { "ADMIN", "ADMIN" }, out _, out _));
         return cliente;
     }
 
@@ -48,7 +48,7 @@ public class AppServerClientTests(ServidorDePrueba servidor) : IClassFixture<Ser
     [Fact]
     public void ProgramLogin_AceptaLaClaveRechazaOtraYDevuelveElErrorDeConexion()
     {
-        var cliente = servidor.Conectar(null);
+        var cliente = servidor.Conectar(false);
         Assert.Equal(0, cliente.ProgramLogin(new object[] { "ADMIN", "ADMIN" }, out object datos, out _));
         Assert.Equal(new object[] { "ADMIN" }, datos);
         Assert.Equal(1, cliente.ProgramLogin(new object[] { "ADMIN", "otra" }, out _, out string error));
@@ -67,7 +67,7 @@ public class AppServerClientTests(ServidorDePrueba servidor) : IClassFixture<Ser
     [Fact]
     public void LlamadaSinSesion_LanzaCOMExceptionDelServidor()
     {
-        var ex = Assert.Throws<COMException>(() => servidor.Conectar(null).Generic(new object[] { "x" }, out _));
+        var ex = Assert.Throws<COMException>(() => servidor.Conectar(false).Generic(new object[] { "x" }, out _));
         Assert.Equal("Sesión no iniciada", ex.Message);
     }
 
