@@ -41,11 +41,9 @@ namespace AppServerBridge
                 object returnValue = com.AS_ApplyUpdates(ProviderName,Delta,MaxErrors,out  ErrorCount, ref OwnerData);
                 return (returnValue ?? DBNull.Value);
           }
-          catch (TimeoutException) 
+          catch (TimeoutException ex) 
           {
-                InicializaServer();
-                object returnValue = com.AS_ApplyUpdates(ProviderName,Delta,MaxErrors,out  ErrorCount, ref OwnerData);
-                return (returnValue ?? DBNull.Value);
+            throw new COMException(ex.GetType().FullName + Message);
           }
           catch (Exception ex) 
           {
@@ -494,13 +492,9 @@ namespace AppServerBridge
                 pDataOUT = vout1;
                 return (resultado1);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                pData1 = (object[])pDataIN;
-                resultado1 = com.EjecutarSQL(pData1, out vout1, out pStError);
-                pDataOUT = vout1;
-                return (resultado1);
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
