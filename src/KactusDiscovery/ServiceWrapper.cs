@@ -3,7 +3,8 @@ namespace KactusDiscovery
     using System.ServiceModel;
 
     /// <summary>
-    /// Abre el canal WCF (net.tcp) hacia el servidor de aplicaciones Kactus.
+    /// Abre el canal WCF (net.tcp) hacia el servidor de aplicaciones Kactus, cifrado con TLS: el
+    /// servidor se identifica con un certificado para su nombre en el que confía este equipo.
     /// </summary>
     public class ServiceWrapper<T>
     {
@@ -13,7 +14,8 @@ namespace KactusDiscovery
         /// <param name="valueB">Puerto TCP del servidor de aplicaciones.</param>
         public ServiceWrapper(string valueA, string valueB)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport)
+                { Security = { Transport = { ClientCredentialType = TcpClientCredentialType.None } } },
                 new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
             Channel = factory.CreateChannel();
         }

@@ -1,15 +1,20 @@
 // Stand-in for the Kactus application server: listens on 127.0.0.1 for the net.tcp channel that
 // KactusDiscovery.ServiceWrapper<T> opens (.NET Message Framing, binary session encoder, SOAP 1.2 +
 // WS-Addressing 1.0) and dispatches each message to a ServicioKactus, one per connection (session).
+// It takes only sessions upgraded to TLS, with a self-signed certificate for localhost that it keeps
+// in the current user's store and adds to the user's trusted roots.
 namespace AppServerStub
 {
     using System;
     using System.IO;
     using System.Linq;
     using System.Net;
+    using System.Net.Security;
     using System.Net.Sockets;
     using System.Reflection;
     using System.Runtime.Serialization;
+    using System.Security.Cryptography;
+    using System.Security.Cryptography.X509Certificates;
     using System.ServiceModel;
     using System.ServiceModel.Channels;
     using System.Threading;
@@ -22,6 +27,7 @@ namespace AppServerStub
         readonly TcpListener escucha;
         readonly string baseDatos;
         readonly int inactividad;
+        readonly X509Certificate2 certificado = Certificado();
 
         public int Puerto => ((IPEndPoint)escucha.LocalEndpoint).Port;
 
@@ -59,12 +65,23 @@ namespace AppServerStub
             using (cliente)
             try
             {
-                var flujo = cliente.GetStream();
+                Stream flujo = cliente.GetStream();
                 flujo.ReadTimeout = inactividad;
                 var lector = new BinaryReader(flujo);
                 var escritor = new BinaryWriter(flujo);
                 for (int registro; (registro = lector.ReadByte()) != 0x0C;)
-                    lector.ReadBytes(registro == 0x02 ? lector.Read7BitEncodedInt() : registro == 0x00 ? 2 : 1);
+                    if (registro == 0x09) // "application/ssl-tls": lo que sigue va por TLS
+                    {
+                        lector.ReadString();
+                        escritor.Write((byte)0x0A);
+                        var tls = new SslStream(flujo);
+                        tls.AuthenticateAsServer(certificado);
+                        (flujo, lector, escritor) = (tls, new BinaryReader(tls), new BinaryWriter(tls));
+                    }
+                    else
+                        lector.ReadBytes(registro == 0x02 ? lector.Read7BitEncodedInt() : registro == 0x00 ? 2 : 1);
+                if (flujo is not SslStream)
+                    return;
                 escritor.Write((byte)0x0B);
                 var codificador = new BinaryMessageEncodingBindingElement().CreateMessageEncoderFactory().CreateSessionEncoder();
                 var buffers = BufferManager.CreateBufferManager(0, int.MaxValue);
@@ -108,6 +125,28 @@ namespace AppServerStub
             }
             respuesta.Headers.RelatesTo = peticion.Headers.MessageId;
             return respuesta;
+        }
+
+        static X509Certificate2 Certificado()
+        {
+            const string sujeto = "CN=localhost, O=AppServerStub";
+            using var propios = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            propios.Open(OpenFlags.ReadWrite);
+            var certificado = propios.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, sujeto, true)
+                .FirstOrDefault(c => c.HasPrivateKey);
+            if (certificado == null)
+            {
+                var solicitud = new CertificateRequest(sujeto, RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                var nombres = new SubjectAlternativeNameBuilder();
+                nombres.AddDnsName("localhost");
+                solicitud.CertificateExtensions.Add(nombres.Build());
+                certificado = solicitud.CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddYears(5));
+                propios.Add(certificado);
+                using var raices = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+                raices.Open(OpenFlags.ReadWrite);
+                raices.Add(X509CertificateLoader.LoadCertificate(certificado.RawData));
+            }
+            return certificado;
         }
 
         static Type Tipo(ParameterInfo p) => p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType;
