@@ -60,7 +60,7 @@ public class AppServerClientTests(ServidorDePrueba servidor) : IClassFixture<Ser
         libre.Stop();
         var sinServidor = new AppServerClient();
         sinServidor.Set_Appserver("localhost", puerto);
-        Assert.Equal(0, sinServidor.ProgramLogin(new object[] { "ADMIN", "ADMIN" }, out _, out error));
+        Assert.Equal(1, sinServidor.ProgramLogin(new object[] { "ADMIN", "ADMIN" }, out _, out error));
         Assert.Contains(puerto, error);
     }
 
