@@ -16,8 +16,8 @@ namespace AppServerBridge
         IAppServerWcf com;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         // Conexiones entregadas por Wrapper
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
         object g_data_in;
         object g_data_out;
         string g_Txterror;
@@ -247,7 +247,7 @@ namespace AppServerBridge
 
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -287,11 +287,11 @@ namespace AppServerBridge
             }
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String servidor, String puerto)
         {///Este conecta los WCF
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
+            g_servidor = servidor;
+            g_puerto = puerto;
+            com = new ServiceWrapper<IAppServerWcf>(servidor, puerto).Channel;
         }
 
 

@@ -8,7 +8,7 @@ namespace AppServerBridge
     [ComVisible(true)]
     public interface IAppServerClient
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String servidor, String puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

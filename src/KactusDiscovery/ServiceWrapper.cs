@@ -10,13 +10,13 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        /// <param name="valueA">Nombre del servidor de aplicaciones.</param>
-        /// <param name="valueB">Puerto TCP del servidor de aplicaciones.</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="servidor">Nombre del servidor de aplicaciones.</param>
+        /// <param name="puerto">Puerto TCP del servidor de aplicaciones.</param>
+        public ServiceWrapper(string servidor, string puerto)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport)
                 { Security = { Transport = { ClientCredentialType = TcpClientCredentialType.None } } },
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name));
             Channel = factory.CreateChannel();
         }
     }
