@@ -66,7 +66,7 @@ namespace AppServerBridge
                 Params = "";
             }
 
-            if (Params is object[]&!(Params is DBNull))
+            if (Params is object[])
             {
                     pData = (object[])Params;
             }
@@ -469,10 +469,6 @@ namespace AppServerBridge
             object[] vout;
             int resultado;
 
-            object[] pData1;
-            object[] vout1;
-            int resultado1;
-
             try
             {
                 pData = (object[])pDataIN;
@@ -487,10 +483,10 @@ namespace AppServerBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                pData1 = (object[])pDataIN;
-                resultado1 = com.EjecutarSQL(pData1, out vout1, out pStError);
-                pDataOUT = vout1;
-                return (resultado1);
+                pData = (object[])pDataIN;
+                resultado = com.EjecutarSQL(pData, out vout, out pStError);
+                pDataOUT = vout;
+                return (resultado);
             }
             catch (TimeoutException ex)
             {
